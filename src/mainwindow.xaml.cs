@@ -316,11 +316,11 @@ public partial class MainWindow : Window
     {
         try
         {
-            Process.Start(new ProcessStartInfo("https://buy.stripe.com/YOUR_PAYMENT_LINK") { UseShellExecute = true });
+            Process.Start(new ProcessStartInfo(LicentieService.StripeBetaalLink) { UseShellExecute = true });
         }
         catch
         {
-            MessageBox.Show(this, "Open deze link in je browser:\nhttps://buy.stripe.com/YOUR_PAYMENT_LINK",
+            MessageBox.Show(this, "Open deze link in je browser:\n" + LicentieService.StripeBetaalLink,
                 "Betalen", MessageBoxButton.OK, MessageBoxImage.Information);
         }
     }
