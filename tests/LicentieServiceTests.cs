@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using SolteLor.Models;
 using SolteLor.Services;
 using Xunit;
@@ -28,5 +29,19 @@ public class LicentieServiceTests
 
         instellingen.LicentieGeverifieerd = true;
         Assert.False(LicentieService.ToegangGeldig(instellingen));
+    }
+
+    [Fact]
+    public async Task Activeren_ZonderServer_OfZonderSleutel_GeeftGeenLicentie()
+    {
+        var instellingen = new Instellingen();
+
+        string resultaat = await LicentieService.ActiveerAsync(instellingen, "ABCD-1234");
+        Assert.StartsWith("Kan de licentieserver niet bereiken.", resultaat);
+        Assert.False(instellingen.LicentieGeverifieerd);
+        Assert.Empty(instellingen.LicentieSleutel);
+
+        Assert.Equal("Voer eerst een licentiesleutel in.",
+            await LicentieService.ActiveerAsync(instellingen, "   "));
     }
 }

@@ -55,7 +55,9 @@ namespace SolteLor.Services
     /// <summary>Licentiecontrole tegen de licentieserver.</summary>
     public static class LicentieService
     {
-        public const string ServerUrl = "https://licentie.example/controleer.php";
+        /// <summary>Het adres van de licentieserver; LICENTIESERVER_URL kan het op deze machine laten wijzen.</summary>
+        public static readonly string ServerUrl =
+            Environment.GetEnvironmentVariable("LICENTIESERVER_URL") ?? "https://licentie.example/controleer.php";
 
         public const string StripeBetaalLink = "https://buy.stripe.com/test_PLACEHOLDER";
 
