@@ -301,6 +301,7 @@ public partial class MainWindow : Window
         // every other string is shown to the user as the error.
         if (resultaat == "OK" || resultaat.StartsWith("OK ("))
         {
+            BewaarInstellingen(); // de activering blijft ook na een herstart gelden
             MessageBox.Show(this, "Licentie succesvol geactiveerd. Veel plezier!",
                 "Gelukt", MessageBoxButton.OK, MessageBoxImage.Information);
         }
