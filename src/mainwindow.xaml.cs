@@ -261,7 +261,7 @@ public partial class MainWindow : Window
         // Minimaliseer naar het systeemvak zodat de app op de achtergrond draait,
         // maar alleen als een systeemvakicoon beschikbaar is (anders blijft het
         // venster zichtbaar zodat de gebruiker niet "weg" is).
-        if (_trayIcoon != null && _instellingen.AutomatischStarten)
+        if (_trayIcoon != null)
             Hide();
     }
 
